@@ -114,6 +114,7 @@ public class FlyingMovementController : MonoBehaviour
             searchingWaypointsPositionsArray[i] = searchingWaypointsList[i].transform.localPosition;
         }
         xValue = 0;
+        maximumXValueForShoot = 0.5f;
     }
 
     private void Update()
