@@ -228,6 +228,7 @@ public class FlyingMovementController : MonoBehaviour
         startRotatingToSearchPoint = false;
         startSearching = false;
         startAttacking = false;
+        StopCoroutine("FlyUp");
         SetSearchingWaypointsToOriginalParent();
     }
 
@@ -319,7 +320,7 @@ public class FlyingMovementController : MonoBehaviour
             if (!searching)
             {
                 startRotatingToPoint = false;
-                startMoving = true;
+                startMoving = !chasing;
             }
             else
             {

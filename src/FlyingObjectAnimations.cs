@@ -83,6 +83,7 @@ public class FlyingObjectAnimations : MonoBehaviour
     {
         int counter = 360;
         backTilt = true;
+        frontTilt = false;
         Vector3 vehicleEulerAngles = helicopterTransform.eulerAngles;
         while (true)
         {
@@ -101,6 +102,7 @@ public class FlyingObjectAnimations : MonoBehaviour
     {
         int counter = 0;
         frontTilt = true;
+        backTilt = false;
         while (true)
         {
             helicopterTransform.eulerAngles = new Vector3(counter, helicopterTransform.eulerAngles.y, helicopterTransform.eulerAngles.z);
@@ -118,6 +120,7 @@ public class FlyingObjectAnimations : MonoBehaviour
     {
         int counter = 0;
         leftTilt = true;
+        rightTilt = false;
         while (true)
         {
             helicopterTransform.eulerAngles = new Vector3(helicopterTransform.eulerAngles.x, helicopterTransform.eulerAngles.y, counter);
@@ -135,6 +138,7 @@ public class FlyingObjectAnimations : MonoBehaviour
     {
         int counter = 360;
         rightTilt = true;
+        leftTilt = false;
         while (true)
         {
             helicopterTransform.eulerAngles = new Vector3(helicopterTransform.eulerAngles.x, helicopterTransform.eulerAngles.y, counter);

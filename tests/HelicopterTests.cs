@@ -84,7 +84,13 @@ public class HelicopterTests
     public void StopEverythingHaltsTheHelicopterAndPutsTheSearchingWaypointsBack()
     {
         Vector3[] localPositions = scene.searchingWaypoints.Select(w => w.transform.localPosition).ToArray();
-        PlacePlayer(Vector3.down * 19);
+        scene.Run(6.5f);
+        Assert.InRange(Helicopter.position.y, 20.5f, 25);
+        scene.movement.StopEverything();
+        Vector3 climbing = Helicopter.position;
+        scene.Run(2);
+        Assert.Equal(climbing.ToString(), Helicopter.position.ToString());
+        scene.player.transform.position = Helicopter.position + Vector3.down * 19;
         scene.Run(5);
         Assert.Equal(scene.searchingWaypointsParent, scene.searchingWaypoints[0].transform.parent);
         scene.movement.StopEverything();
@@ -114,6 +120,17 @@ public class HelicopterTests
             scene.Run(0.5f);
             Assert.Equal(new Vector3(0, Helicopter.eulerAngles.y, 0).ToString(), scene.model.eulerAngles.ToString());
         }
+        // One way, then the other, then back: the short way from the last tilt.
+        for (int pair = 0; pair < 4; pair += 2)
+        {
+            tilts[pair].start();
+            scene.Run(0.5f);
+            tilts[pair + 1].start();
+            scene.Run(0.5f);
+            scene.animations.StopTilts();
+            scene.Run(0.5f);
+            Assert.Equal(new Vector3(0, Helicopter.eulerAngles.y, 0).ToString(), scene.model.eulerAngles.ToString());
+        }
     }
 
     [Fact]
@@ -126,6 +143,9 @@ public class HelicopterTests
         Assert.Equal(Heading(scene.player.transform.position - Helicopter.position), Helicopter.eulerAngles.y, 1f);
         Assert.Equal(0, Helicopter.eulerAngles.x, 0.01f);
         Assert.True(Vector3.Distance(Helicopter.position, scene.player.transform.position) < distance - 5);
+        Vector3 from = Helicopter.position;
+        scene.Run(0.5f);
+        Assert.Equal(5, Vector3.Distance(from, Helicopter.position), 0.1f);
     }
 
     [Fact]
