@@ -51,7 +51,7 @@ public class FlyingMovementController : MonoBehaviour
     [SerializeField] private Transform playerTransform;
     [Tooltip("Empty game object, child of the helicopter that is used for creating the rotation while turning left/right")]
     [SerializeField] private Transform followObject;
-    private Vector3 _trfollowObj = Vector3.zero;
+    private Vector3 followObjectPosition = Vector3.zero;
     [Tooltip("When the helicopter is going to start shooting while flying in eight movement (normaly the values are between 0.25 and 0.5")]
     [SerializeField] private float minorXValueForShoot;
     private float maximumXValueForShoot;
@@ -62,10 +62,10 @@ public class FlyingMovementController : MonoBehaviour
     [Tooltip("The movement speed for the helicopter, is different from the global movement speed")]
     [SerializeField] private float eightMovementSpeed = 1;
     [SerializeField] private float offsetFollow = 1;
-    private float heigth = 20f;
+    private float height = 20f;
     private bool rotateTowardsPlayer = true;
     private Transform _transform;
-    private Vector3 _tr = Vector3.zero;
+    private Vector3 eightPosition = Vector3.zero;
     private float t;
     private FlyingObjectAnimations flyingObjectAnimations;
     private Vector3 originalPosition;
@@ -92,7 +92,7 @@ public class FlyingMovementController : MonoBehaviour
 
     private bool firstMovementToEight = true;
     private bool startEightMovement;
-    private bool getFirstPositionTiEight = true;
+    private bool getFirstPositionToEight = true;
     private Vector3 firstPositionToEight;
 
     private bool startAttacking;
@@ -207,7 +207,7 @@ public class FlyingMovementController : MonoBehaviour
         this.attackType = attackType;
         startAttacking = true;
         flyingObjectAnimations.StartFrontTilt();
-        getFirstPositionTiEight = true;
+        getFirstPositionToEight = true;
         firstMovementToEight = true;
     }
 
@@ -450,9 +450,9 @@ public class FlyingMovementController : MonoBehaviour
                 transform.rotation = Quaternion.Slerp(transform.rotation, quat, Time.deltaTime * rotationSpeed);
                 break;
             case 1:
-                if (getFirstPositionTiEight)
+                if (getFirstPositionToEight)
                 {
-                    getFirstPositionTiEight = false;
+                    getFirstPositionToEight = false;
                     GetFirstPositionToEight();
                 }
                 EightMovement();
@@ -463,13 +463,13 @@ public class FlyingMovementController : MonoBehaviour
 
     void GetFirstPositionToEight()
     {
-        heigth = transform.position.y;
-        firstPositionToEight = new Vector3(Mathf.Sin(t) * Mathf.Cos(t) * size + playerTransform.position.x, heigth, Mathf.Sin(t) * size + playerTransform.position.z);
+        height = transform.position.y;
+        firstPositionToEight = new Vector3(Mathf.Sin(t) * Mathf.Cos(t) * size + playerTransform.position.x, height, Mathf.Sin(t) * size + playerTransform.position.z);
     }
 
     private void EightMovement()
     {
-        heigth = transform.position.y;
+        height = transform.position.y;
         if (firstMovementToEight)
         {
             FirstMovementToEight();
@@ -477,27 +477,27 @@ public class FlyingMovementController : MonoBehaviour
         else
         {
             t += eightMovementSpeed * Time.deltaTime;
-            _trfollowObj = new Vector3
+            followObjectPosition = new Vector3
                    (
                    Mathf.Sin(t + offsetFollow) * Mathf.Cos(t + offsetFollow) * size + playerTransform.position.x,
-                   heigth,
+                   height,
                    Mathf.Sin(t + offsetFollow) * size + playerTransform.position.z
                    );
-            followObject.position = _trfollowObj;
-            _tr = new Vector3
+            followObject.position = followObjectPosition;
+            eightPosition = new Vector3
                 (
                  Mathf.Sin(t) * Mathf.Cos(t) * size + playerTransform.position.x,
-                 heigth,
+                 height,
                  Mathf.Sin(t) * size + playerTransform.position.z);
             //DETECTAR CUANDO SE JUNTAN
-            float lastxValue = xValue;
+            float lastXValue = xValue;
             xValue = Mathf.Sin(t) * Mathf.Cos(t);
-            if (xValue > minorXValueForShoot && xValue < maximumXValueForShoot && lastxValue < xValue && canShoot)
+            if (xValue > minorXValueForShoot && xValue < maximumXValueForShoot && lastXValue < xValue && canShoot)
             {
                 canShoot = false;
                 flyingObjectStatesController.canShoot = true;
             }
-            transform.position = _tr;
+            transform.position = eightPosition;
             transform.LookAt(followObject);
         }
 
