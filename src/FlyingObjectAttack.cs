@@ -105,12 +105,12 @@ public class FlyingObjectAttack : MonoBehaviour
     {
         float heightOffsetDistance = (transform.position.y) - (playerPosition.y + heightOffset);
         float distanceTowards = Vector3.Distance(transform.position, playerPosition);
-        float rotationMount = Mathf.Atan(heightOffsetDistance / distanceTowards);
-        float degree_angle = 180 * rotationMount / 3.1415926535897931f;
+        float rotationAmount = Mathf.Atan(heightOffsetDistance / distanceTowards);
+        float degreeAngle = 180 * rotationAmount / Mathf.PI;
 
 
         frontTiltDegrees = flyingObjectAnimations.GetFrontTiltDegrees();
-        float angleToMove = degree_angle - frontTiltDegrees;
+        float angleToMove = degreeAngle - frontTiltDegrees;
         angleToMove = Mathf.Clamp(angleToMove, minmumTurretRotation, maximumTurretRotation);
         turrenGunTransform.localEulerAngles = new Vector3(angleToMove, turrenGunTransform.localRotation.y, turrenGunTransform.localRotation.z);
 
@@ -131,47 +131,41 @@ public class FlyingObjectAttack : MonoBehaviour
 
     public void Shoot(Vector3 playerPosition)
     {
-        Vector3 _direction = playerPosition - bulletInstantiationTransform.position;
         float _distanceTowards = Vector3.Distance(playerPosition, transform.position);
-        float _angle = inaccuracyDegree * 3.1415926535897931f / 180;
+        float _angle = inaccuracyDegree * Mathf.PI / 180;
         float newDistance = _distanceTowards * Mathf.Tan(_angle);
         Vector3 newPosition = playerPosition;
         Vector3 randomPosition = new Vector3(newDistance * Random.Range(-1, 2), newDistance * Random.Range(-1, 2), 0);
         newPosition += randomPosition;
         ghostObject.position = newPosition;
         ghostObject.LookAt(transform);
-        Vector3 localPosition = ghostObject.localPosition;
         bulletInstantiationTransform.LookAt(ghostObject);
 
        
         Vector3 _newDirection = newPosition - bulletInstantiationTransform.position;
         Debug.DrawRay(bulletInstantiationTransform.position, _newDirection * attackRange, Color.yellow);
-
        
-        RaycastHit _hit;
-
-        GameObject gameObject = bulletPooling.GetBullet(); 
-        if (gameObject != null)
+        GameObject bullet = bulletPooling.GetBullet(); 
+        if (bullet != null)
         {
-            gameObject.transform.position = bulletInstantiationTransform.position;
-            gameObject.transform.rotation = bulletInstantiationTransform.rotation;
-            gameObject.SetActive(true);
+            bullet.transform.position = bulletInstantiationTransform.position;
+            bullet.transform.rotation = bulletInstantiationTransform.rotation;
+            bullet.SetActive(true);
         }
       
     }
 
-    public void Shoot2()
+    public void ShootForEight()
     {
         turrenGunTransform.localEulerAngles = new Vector3(turretAngles, turrenGunTransform.rotation.y, turrenGunTransform.rotation.z);
 
         Debug.DrawRay(bulletInstantiationTransform.position, bulletInstantiationTransform.forward * attackRange, Color.yellow);
-        RaycastHit _hit;
-        GameObject gameObject = bulletPooling.GetBullet();
-        if (gameObject != null)
+        GameObject bullet = bulletPooling.GetBullet();
+        if (bullet != null)
         {
-            gameObject.transform.position = bulletInstantiationTransform.position;
-            gameObject.transform.rotation = bulletInstantiationTransform.rotation;
-            gameObject.SetActive(true);
+            bullet.transform.position = bulletInstantiationTransform.position;
+            bullet.transform.rotation = bulletInstantiationTransform.rotation;
+            bullet.SetActive(true);
         }
     }
 

@@ -136,7 +136,7 @@ public class FlyingObjectStatesController : MonoBehaviour
     {
         for (int i = 0; i < flyingObjectAttack.GetNumberOfBulletsPerFireEight(); i++)
         {
-            flyingObjectAttack.Shoot2();
+            flyingObjectAttack.ShootForEight();
             yield return new WaitForSeconds(flyingObjectAttack.GetBulletRateForEight());
         }
         yield return new WaitForSeconds(flyingObjectAttack.GetFireRateForEight());
